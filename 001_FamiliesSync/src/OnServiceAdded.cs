@@ -1,0 +1,6 @@
+using Mono.Zeroconf;
+
+namespace FamiliesSync
+{
+    public delegate void OnServiceAddedDelegate(object o, ServiceBrowseEventArgs args);
+}

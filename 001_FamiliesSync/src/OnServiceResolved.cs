@@ -1,0 +1,6 @@
+using Mono.Zeroconf;
+
+namespace FamiliesSync
+{
+    public delegate void OnServiceResolvedDelegate(object o, ServiceResolvedEventArgs args);
+}
