@@ -50,7 +50,7 @@ namespace FamiliesSync
     /// </summary>
     private string FormatViewHelp(string title, string helpKey)
     {
-      string htmTmplt = Families.SR.GetString(helpKey);
+      string htmTmplt = SR.GetString(helpKey);
       string[] lines = new string[] { };
       string table = "";
       int p = 0;
@@ -118,7 +118,7 @@ namespace FamiliesSync
           string a = rowText.Substring(0, p1);
           string b = rowText.Substring(p1 + 2, p2 - p1 - 2);
           string c = rowText.Substring(p2 + 1);
-          rowText = string.Format("{0}<span  style=\"color: rgb(46, 145, 254);\">{1}</span>{2}", a, Families.SR.GetString(b), c);
+          rowText = string.Format("{0}<span  style=\"color: rgb(46, 145, 254);\">{1}</span>{2}", a, SR.GetString(b), c);
         }
         // {#key} is expanded the same way but without styling.
         while (rowText.Contains("{#"))
@@ -128,7 +128,7 @@ namespace FamiliesSync
           string a = rowText.Substring(0, p1);
           string b = rowText.Substring(p1 + 2, p2 - p1 - 2);
           string c = rowText.Substring(p2 + 1);
-          rowText = string.Format("{0}{1}{2}", a, Families.SR.GetString(b), c);
+          rowText = string.Format("{0}{1}{2}", a, SR.GetString(b), c);
         }
         // {=name} becomes a 20x20 image from the Icons folder under the startup folder. For
         // example, {=Add.png} gives src="<startup>\Icons\Add.png".
@@ -175,7 +175,7 @@ namespace FamiliesSync
     /// </summary>
     private string FormatOneColumnHelp(string title, string helpKey)
     {
-      string htmTmplt = Families.SR.GetString(helpKey);
+      string htmTmplt = SR.GetString(helpKey);
       string[] lines= new string[] { };
       string table= "";
       int p = 0;
@@ -236,7 +236,7 @@ namespace FamiliesSync
           string a = rowText.Substring(0, p1);
           string b = rowText.Substring(p1+2, p2-p1-2);
           string c = rowText.Substring(p2 + 1);
-          rowText = string.Format("{0}<span  style=\"color: rgb(46, 145, 254);\">{1}</span>{2}", a, Families.SR.GetString(b), c);
+          rowText = string.Format("{0}<span  style=\"color: rgb(46, 145, 254);\">{1}</span>{2}", a, SR.GetString(b), c);
         }
         while (rowText.Contains("{#"))
         {
@@ -246,7 +246,7 @@ namespace FamiliesSync
           string a = rowText.Substring(0, p1);
           string b = rowText.Substring(p1 + 2, p2 - p1 - 2);
           string c = rowText.Substring(p2 + 1);
-          rowText = string.Format("{0}{1}{2}", a, Families.SR.GetString(b), c);
+          rowText = string.Format("{0}{1}{2}", a, SR.GetString(b), c);
         }
         while (rowText.Contains("{="))
         {
