@@ -2,6 +2,9 @@ using System;
 using System.Windows.Forms;
 using Xunit;
 
+// The tests open WinForms windows, which run on one thread at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace FamiliesSync.Tests
 {
     public class Form1Tests
@@ -11,6 +14,7 @@ namespace FamiliesSync.Tests
         {
             using (Form1 form1 = new Form1())
             {
+                form1.Show();
                 Assert.False(form1.SetLabelAction("Reading"));
                 Button cancel = (Button)form1.Controls.Find("buttonCancel", true)[0];
                 cancel.Enabled = true;

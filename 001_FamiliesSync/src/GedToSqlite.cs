@@ -159,7 +159,7 @@ namespace FamiliesSync
             Encoding encoding = Util.GetEncodingFromChar(encodingCharacter);
             if (encoding == null)
             {
-                throw new Exception(string.Format("{0} encoding is not supported", encoding));
+                throw new Exception(string.Format("{0} encoding is not supported", encodingCharacter));
             }
 			
             // Load the GEDCOM file using current encoding and updating the progress bar elsewhere

@@ -537,7 +537,7 @@ namespace FamiliesSync
             }
             AddSources(fact, db.GetDetailSources(person.IDIR, Database.IdType.Death));
             AddAddress(fact, person.IDARDeath);
-            AddMedia(fact, person.IDIR, Database.MediaIdType.Baptism);
+            AddMedia(fact, person.IDIR, Database.MediaIdType.Death);
             AddNotes(fact, person.DeathNote, person.IDIR, Database.IdType.Death);
             if (fact.ChildRecords.Count > 0 || !string.IsNullOrEmpty(yprop))
                 indiRecord.ChildRecords.Add(fact);
