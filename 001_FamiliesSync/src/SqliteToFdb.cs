@@ -474,7 +474,7 @@ namespace FamiliesSync
                                                     else if (dataType == typeof(string))
                                                     {
                                                         if (value is DBNull) value = "";
-                                                        if (sqliteField.Contains("Notes") || sqliteField == "References" || sqliteField == "Medical" ||
+                                                        if (sqliteField.Contains("Note") || sqliteField == "References" || sqliteField == "Medical" ||
                                                             (sqliteField == "Desc" && table == "tblER") ||
                                                             sqliteField == "SrcNote" || sqliteField == "SrcText" ||
                                                             sqliteField == "SrcDetNote" || sqliteField == "SrcDetText")
