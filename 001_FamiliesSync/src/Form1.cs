@@ -140,8 +140,8 @@ namespace FamiliesSync
           return null;
         save.Filter = filter;
         save.FileName = Path.GetFileNameWithoutExtension(open.FileName) + settings.FilenameSuffix + extension;
-        if (!string.IsNullOrEmpty(settings.LastDestinationFamilyFilename))
-          save.InitialDirectory = Path.GetDirectoryName(settings.LastDestinationFamilyFilename);
+        save.InitialDirectory = Path.GetDirectoryName(string.IsNullOrEmpty(settings.LastDestinationFamilyFilename)
+          ? open.FileName : settings.LastDestinationFamilyFilename);
         if (save.ShowDialog(this) != DialogResult.OK)
           return null;
         settings.LastSQLiteFilename = open.FileName;
