@@ -16,7 +16,6 @@ namespace FamiliesSync
     private void InitializeComponent()
     {
       this.components = new System.ComponentModel.Container();
-      System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Form1));
       this.panelCommands = new System.Windows.Forms.FlowLayoutPanel();
       this.buttonToSqlite = new System.Windows.Forms.Button();
       this.buttonSqliteToLegacy = new System.Windows.Forms.Button();
@@ -143,7 +142,6 @@ namespace FamiliesSync
       this.Controls.Add(this.splitContainer1);
       this.Controls.Add(this.panelStatus);
       this.Controls.Add(this.panelCommands);
-      this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
       this.Name = "Form1";
       this.Text = "FamiliesSync";
       ((System.ComponentModel.ISupportInitialize)(this.propertyGridSettings)).EndInit();

@@ -47,7 +47,7 @@ namespace FamiliesSync
     /// <summary>Moves the progress bar to a percentage; returns true once Cancel was pressed.</summary>
     public bool UpdateProgress(int progress)
     {
-      progressBar1.Value = Math.Max(0, Math.Min(100, progress));
+      progressBar1.Value = progress;
       Application.DoEvents();
       return cancelRequested;
     }
@@ -178,14 +178,7 @@ namespace FamiliesSync
 
     private void buttonHelp_Click(object sender, EventArgs e)
     {
-      try
-      {
-        new FormHelp().Show(this);
-      }
-      catch (Exception ex)
-      {
-        LogMessage(ex.Message);
-      }
+      new FormHelp().Show(this);
     }
 
     private void buttonCancel_Click(object sender, EventArgs e)

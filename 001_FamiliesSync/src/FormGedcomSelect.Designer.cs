@@ -15,7 +15,6 @@ namespace FamiliesSync
 
     private void InitializeComponent()
     {
-      System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FormGedcomSelect));
       this.label1 = new System.Windows.Forms.Label();
       this.dateTimePickerSince = new System.Windows.Forms.DateTimePicker();
       this.buttonWholeFile = new System.Windows.Forms.Button();
@@ -77,7 +76,6 @@ namespace FamiliesSync
       this.Controls.Add(this.buttonChanges);
       this.Controls.Add(this.buttonCancel);
       this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
-      this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
       this.MaximizeBox = false;
       this.MinimizeBox = false;
       this.Name = "FormGedcomSelect";

@@ -19,14 +19,7 @@ namespace System.Data.OleDb
 
         public void Open()
         {
-            try
-            {
-                Sqlite.Open();
-            }
-            catch (SQLiteException ex)
-            {
-                throw new OleDbException(ex.Message, ex);
-            }
+            Sqlite.Open();
         }
 
         public void Close()

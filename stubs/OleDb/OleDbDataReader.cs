@@ -13,8 +13,7 @@ namespace System.Data.OleDb
         private static readonly Dictionary<string, Type> accessTypes = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase)
         {
             { "INTEGER", typeof(int) }, { "LONG", typeof(int) }, { "SHORT", typeof(short) }, { "BYTE", typeof(byte) },
-            { "DOUBLE", typeof(double) }, { "BIT", typeof(bool) }, { "DATETIME", typeof(DateTime) },
-            { "TEXT", typeof(string) }, { "LONGTEXT", typeof(string) }
+            { "DOUBLE", typeof(double) }, { "TEXT", typeof(string) }, { "LONGTEXT", typeof(string) }
         };
 
         private readonly SQLiteDataReader reader;
@@ -35,13 +34,7 @@ namespace System.Data.OleDb
 
         public object this[string name]
         {
-            get
-            {
-                int ordinal = reader.GetOrdinal(name);
-                if (ordinal < 0)
-                    throw new IndexOutOfRangeException(name);
-                return GetValue(ordinal);
-            }
+            get { return GetValue(reader.GetOrdinal(name)); }
         }
 
         public bool Read()

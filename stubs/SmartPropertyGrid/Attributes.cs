@@ -60,10 +60,7 @@ namespace VisualHint.SmartPropertyGrid
     {
         public PropertyFeelAttribute(string feelName)
         {
-            FeelName = feelName;
         }
-
-        public string FeelName { get; private set; }
     }
 
     // Accepted only, like PropertyFeelAttribute.
@@ -72,10 +69,7 @@ namespace VisualHint.SmartPropertyGrid
     {
         public PropertyLookAttribute(Type lookType)
         {
-            LookType = lookType;
         }
-
-        public Type LookType { get; private set; }
     }
 
     public class PropertyCheckboxLook

@@ -35,8 +35,6 @@ namespace VisualHint.SmartPropertyGrid
         // Raised for each property shown, once the grid holds its rows.
         public event PropertyCreatedEventHandler PropertyCreated;
 
-        private object selectedObject;
-
         public PropertyGrid()
         {
             // No toolbar: its alphabetical view would not keep the order GridObject gives.
@@ -45,18 +43,8 @@ namespace VisualHint.SmartPropertyGrid
 
         public new object SelectedObject
         {
-            get
-            {
-                return selectedObject;
-            }
             set
             {
-                selectedObject = value;
-                if (value == null)
-                {
-                    base.SelectedObject = null;
-                    return;
-                }
                 GridObject shown = new GridObject(value, this);
                 PropertyDescriptorCollection properties = shown.GetProperties();
                 // Rows whose category is "" show without a category header.

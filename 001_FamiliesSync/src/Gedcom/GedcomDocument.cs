@@ -88,7 +88,7 @@ namespace Gedcom
                 if (done != percent)
                 {
                     percent = done;
-                    if (updateProgress != null && updateProgress(percent))
+                    if (updateProgress(percent))
                         return;
                 }
 
