@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -21,6 +23,32 @@ namespace FamiliesSync.Tests
                 cancel.PerformClick();
                 Assert.True(form1.SetLabelAction("Reading"));
                 Assert.True(form1.UpdateProgress(50));
+            }
+        }
+
+        // Help opens even where its page cannot be saved in the current folder (here a folder
+        // holds that name).
+        [Fact]
+        public void HelpOpensWhereItsPageCannotBeSaved()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(Path.Combine(dir, "familyfilesview.htm"));
+            string current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = dir;
+            try
+            {
+                using (Form1 form1 = new Form1())
+                {
+                    form1.Show();
+                    ((Button)form1.Controls.Find("buttonHelp", true)[0]).PerformClick();
+                    using (FormHelp help = Assert.Single(Application.OpenForms.OfType<FormHelp>()))
+                        Assert.Equal("FamiliesSync Help", help.Text);
+                }
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+                Directory.Delete(dir, true);
             }
         }
 

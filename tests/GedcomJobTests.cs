@@ -15,7 +15,7 @@ namespace FamiliesSync.Tests
         private const string Ged =
             "0 HEAD\n1 SOUR TEST\n1 GEDC\n2 VERS 5.5\n2 FORM LINEAGE-LINKED\n1 CHAR UTF-8\n" +
             "0 @I1@ INDI\n1 NAME John /Smith/\n1 SEX M\n1 BIRT\n2 DATE 1 JAN 1900\n2 PLAC Springfield\n2 SOUR @S1@\n3 PAGE p. 12\n" +
-            "1 DEAT\n2 DATE 5 MAR 1970\n2 PLAC Shelbyville\n1 OCCU Farmer\n1 NOTE Loved horses\n" +
+            "1 DEAT\n2 DATE 5 MAR 1970\n2 PLAC Shelbyville\n2 OBJE\n3 FORM jpg\n3 FILE photo.jpg\n1 OCCU Farmer\n1 NOTE Loved horses\n" +
             "1 OBJE\n2 FORM jpg\n2 FILE photo.jpg\n2 TITL Portrait\n1 FAMS @F1@\n" +
             "0 @I2@ INDI\n1 NAME Mary /Jones/\n1 SEX F\n1 BIRT\n2 DATE 2 FEB 1902\n2 PLAC Springfield\n1 FAMS @F1@\n" +
             "0 @I3@ INDI\n1 NAME Tom /Smith/\n1 SEX M\n1 BIRT\n2 DATE 3 MAR 1925\n1 FAMC @F1@\n1 FAMS @F2@\n" +
@@ -106,8 +106,34 @@ namespace FamiliesSync.Tests
                 "S100001 Parish register R1",
                 $"C100001 1 {(int)Database.IdType.Birth} p. 12",
                 "R1 County archive",
-                $"O1 {(int)Database.MediaIdType.Person} photo.jpg Portrait"
+                $"O1 {(int)Database.MediaIdType.Person} photo.jpg Portrait",
+                $"O1 {(int)Database.MediaIdType.Death} photo.jpg "
             }, tree);
+        }
+
+        // Converted after in.ged in the same run. Bob, the first person and so the root, was born
+        // in a month and year, and has a document (not copied) before his photo. Sam's line in F4
+        // makes him Eve's preferred husband, though F3 is her first marriage.
+        [Fact]
+        public void SecondGedcomKeepsItsRootDatesMediaAndPreferredSpouse()
+        {
+            ToSqlite("in.ged", "a.sqlite");
+            File.WriteAllText(Path.Combine(dir, "second.ged"), Ged.Substring(0, Ged.IndexOf("0 @I1@")) +
+                "0 @I5@ INDI\n1 NAME Bob /Brown/\n1 SEX M\n1 BIRT\n2 DATE MAR 1925\n" +
+                "1 OBJE\n2 FORM pdf\n2 FILE doc.pdf\n1 OBJE\n2 FORM jpg\n2 FILE photo.jpg\n1 FAMS @F3@\n" +
+                "0 @I6@ INDI\n1 NAME Eve /Green/\n1 SEX F\n1 FAMS @F3@\n1 FAMS @F4@\n" +
+                "0 @I7@ INDI\n1 NAME Sam /White/\n1 SEX M\n1 FAMS @F4@\n" +
+                "0 @F3@ FAM\n1 HUSB @I5@\n1 WIFE @I6@\n0 @F4@ FAM\n1 HUSB @I7@\n2 _PREF Y\n1 WIFE @I6@\n0 TRLR\n");
+            form1.settings = new Settings { CopyDocuments = false };
+            string sqlite = Path.Combine(dir, "second.sqlite");
+            Assert.StartsWith("0 errors, 3 individuals, 2 families, 1 pictures", GedToSqlite.Convert(form1, 1024, Path.Combine(dir, "second.ged"), sqlite, false, form1.UpdateProgress));
+            using (Database db = new Database(sqlite, true))
+            {
+                Assert.Equal(19250300, db.GetPerson(5).BirthSD);
+                Assert.Equal(4, db.GetPerson(6).IDMRPref);
+                Assert.Equal("3", db.GetSetting("IDMRHead"));
+            }
+            Assert.Contains($"O5 {(int)Database.MediaIdType.Person} photo.jpg ", Tree(sqlite));
         }
 
         [Fact]

@@ -89,13 +89,42 @@ namespace FamiliesSync.Tests
             return FdbToSqlite.Convert(form1, 512, fdb, sqlite, false, form1.UpdateProgress);
         }
 
+        // The templates are found in the current folder; the copy question is answered OK by a
+        // timer from inside the message box's loop.
+        private string ToLegacy(string back, bool copyMedia)
+        {
+            string current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            try
+            {
+                using (Timer timer = new Timer { Interval = 200 })
+                {
+                    timer.Tick += (s, e) =>
+                    {
+                        Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                        if (box != null)
+                            box.DialogResult = DialogResult.OK;
+                    };
+                    timer.Start();
+                    return SqliteToFdb.Convert(form1, sqlite, back, Path.Combine(dir, "media"), copyMedia, form1.UpdateProgress);
+                }
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+            }
+        }
+
         [Fact]
         public void LegacyFileBecomesSqliteWithItsPeopleAndResizedPicture()
         {
             AddMedia(0, 0, 1);
             form1.settings.CopyDocuments = form1.settings.CopyAudio = form1.settings.CopyVideo = false;
+            // The first table copied keeps its column defaults.
+            Execute(fdb, "DROP TABLE tblAR; CREATE TABLE tblAR (IDAR INTEGER PRIMARY KEY, Kind BYTE DEFAULT 1, AddrName TEXT DEFAULT 'none')");
 
             Assert.Equal("0 errors, 3 individuals, 1 families, 1 pictures", ToSqlite());
+            Assert.Equal(new[] { "IDAR ", "Kind 1", "AddrName 'none'" }, Rows(sqlite, "SELECT name, dflt_value FROM pragma_table_info('tblAR')"));
             Assert.Equal(new[] { "0  ", "1 Smith John", "2 Jones Mary", "3 Smith Tom" }, Rows(sqlite, "SELECT IDIR, Surname, GivenName FROM tblIR"));
             Assert.Equal(new[] { "1 1 2 Wed" }, Rows(sqlite, "SELECT IDMR, IDIRHusb, IDIRWife, Notes FROM tblMR WHERE IDMR > 0"));
             Assert.Equal(new[] { "1 3 1" }, Rows(sqlite, "SELECT IDMR, IDIR, OrderX FROM tblCR"));
@@ -117,6 +146,9 @@ namespace FamiliesSync.Tests
         {
             Execute(fdb, "UPDATE tblHR SET Setting = '5.0' WHERE Item = 'LegacyVer'");
             Assert.Equal("This database version is not supported", Assert.Throws<Exception>(() => ToSqlite()).Message);
+            // The refused file is let go, so that it can be mended and converted.
+            Execute(fdb, "UPDATE tblHR SET Setting = '9.0.0.1' WHERE Item = 'LegacyVer'");
+            Assert.StartsWith("0 errors", ToSqlite());
         }
 
         [Fact]
@@ -128,28 +160,7 @@ namespace FamiliesSync.Tests
                 "INSERT INTO tblBR (IDBR, IDIR, IDType, PicType, PicName, IDBPPic, PicPref, ImageId) VALUES (1, 2, 0, 0, 'phone.jpg', -1, 1, 1)", jpeg);
             string back = Path.Combine(dir, "back.fdb");
             string media = Path.Combine(dir, "media");
-            string current = Environment.CurrentDirectory;
-            // The templates are found in the current folder; the copy question is answered OK by a
-            // timer from inside the message box's loop.
-            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            try
-            {
-                using (Timer timer = new Timer { Interval = 200 })
-                {
-                    timer.Tick += (s, e) =>
-                    {
-                        Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
-                        if (box != null)
-                            box.DialogResult = DialogResult.OK;
-                    };
-                    timer.Start();
-                    Assert.Equal("0 errors, 3 individuals, 1 families, 1 pictures", SqliteToFdb.Convert(form1, sqlite, back, media, true, form1.UpdateProgress));
-                }
-            }
-            finally
-            {
-                Environment.CurrentDirectory = current;
-            }
+            Assert.Equal("0 errors, 3 individuals, 1 families, 1 pictures", ToLegacy(back, true));
 
             foreach (string sql in new[] { "SELECT ID, IDIR, Surname, GivenName, Gender, BirthNote FROM tblIR", "SELECT ID, IDMR, IDIRHusb, IDIRWife, Notes FROM tblMR",
                 "SELECT IDCR, IDMR, IDIR, \"Order\" FROM tblCR" })
@@ -157,6 +168,31 @@ namespace FamiliesSync.Tests
             Assert.True(File.Exists(Path.Combine(media, "phone.jpg")));
             Assert.Equal(new[] { "2 " + media }, Rows(back, "SELECT IDBP, PicPath FROM tblBP WHERE IDBP > 1"));
             Assert.Equal(new[] { "2 phone.jpg 2" }, Rows(back, "SELECT IDIR, PicName, IDBPPic FROM tblBR"));
+        }
+
+        // Media that cannot be written back to their tblBP folder are errors; a link without media
+        // is passed over.
+        [Fact]
+        public void MediaThatCannotBeWrittenBackAreErrors()
+        {
+            ToSqlite();
+            // m.bin is a file, so no folder can be made under it.
+            Execute(sqlite, "UPDATE tblBP SET PicPath = @p1 WHERE IDBP = 1; INSERT INTO Images VALUES (1, @p0, @p0), (2, @p0, @p0);" +
+                "INSERT INTO tblBR (IDBR, IDIR, IDType, PicType, PicName, IDBPPic, PicSoundName, IDBPSound, PicPref, ImageId) VALUES" +
+                " (1, 1, 0, 0, 'p1.jpg', 1, '', 1, 1, 1), (2, 1, 0, 1, '', 1, 'a.wav', 1, 0, 2), (3, 1, 0, 1, '', 1, 'b.wav', 1, 0, NULL)",
+                File.ReadAllBytes(Path.Combine(dir, "p1.jpg")), Path.Combine(dir, "m.bin", "gone"));
+            Assert.Equal("2 errors, 3 individuals, 1 families, 0 pictures", ToLegacy(Path.Combine(dir, "back.fdb"), true));
+        }
+
+        // Without a LegacyVer row the file is taken for Legacy 9.
+        [Fact]
+        public void SqliteWithoutLegacyVersionBecomesLegacy9File()
+        {
+            ToSqlite();
+            Execute(sqlite, "DELETE FROM tblHR WHERE Item = 'LegacyVer'");
+            string back = Path.Combine(dir, "back.fdb");
+            Assert.Equal("0 errors, 3 individuals, 1 families, 0 new pictures", ToLegacy(back, false));
+            Assert.Equal(Rows(fdb, "SELECT IDIR, Surname FROM tblIR"), Rows(back, "SELECT IDIR, Surname FROM tblIR"));
         }
 
         [Fact]

@@ -97,9 +97,11 @@ namespace FamiliesSync
                 // turned into the same "not supported" error. The conversion then stops before any
                 // table is copied.
                 OleDbCommand cmd = new OleDbCommand("SELECT Setting FROM tblHR WHERE Item = 'LegacyVer'", cn);
-                OleDbDataReader reader = cmd.ExecuteReader();
-                reader.Read();
-                fileVersion = (string)reader["Setting"];
+                using (OleDbDataReader reader = cmd.ExecuteReader())
+                {
+                    reader.Read();
+                    fileVersion = (string)reader["Setting"];
+                }
                 majorVersion = int.Parse(fileVersion.Split('.')[0]);
                 if (majorVersion < 6 || majorVersion > 10)
                     throw new System.Exception("This database version is not supported");
@@ -108,6 +110,7 @@ namespace FamiliesSync
             {
                 form1.LogMessage("Reading file version: " + ex.Message);
                 fileVersion = "Unknown";
+                cn.Dispose();
                 throw new System.Exception("This database version is not supported");
             }
 
@@ -119,9 +122,11 @@ namespace FamiliesSync
                 try
                 {
                     OleDbCommand cmd = new OleDbCommand("SELECT Setting FROM tblHR WHERE Item = '[fs122]'", cn);
-                    OleDbDataReader reader = cmd.ExecuteReader();
-                    reader.Read();
-                    defaultMediaFolder = (string)reader["Setting"];
+                    using (OleDbDataReader reader = cmd.ExecuteReader())
+                    {
+                        reader.Read();
+                        defaultMediaFolder = (string)reader["Setting"];
+                    }
                     // Only this placeholder is expanded here. The other placeholders are expanded
                     // per file in GetMediaPath.
                     defaultMediaFolder = Replace(defaultMediaFolder, "[MyDocsLFTPath]", Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Legacy Family Tree"), StringComparison.InvariantCultureIgnoreCase);
@@ -139,7 +144,7 @@ namespace FamiliesSync
                     // for this file.
                     pathDictionary.Clear();
                     OleDbCommand cmd = new OleDbCommand("SELECT * FROM tblBP", cn);
-                    OleDbDataReader reader = cmd.ExecuteReader();
+                    using (OleDbDataReader reader = cmd.ExecuteReader())
                     while (reader.Read())
                     {
                         int id = (int)reader["IDBP"];
@@ -217,7 +222,7 @@ namespace FamiliesSync
                         {
                             // Access column defaults are looked up here. They are matched by the
                             // renamed column name below.
-                            DataRow[] cols = cn.GetSchema("Columns", restrictions).Select("[TABLE_NAME]='" + tableName + "'");
+                            DataRow[] cols = cn.GetSchema("Columns", new string[4]).Select("[TABLE_NAME]='" + tableName + "'");
 
                             Dictionary<string, object> colDefaults = new Dictionary<string, object>();
                             foreach (DataRow row in cols)
@@ -430,11 +435,11 @@ namespace FamiliesSync
 
                             // Transfer the data from source to destination
                             OleDbCommand selectCommand = new OleDbCommand(string.Format("SELECT * FROM {0}", tableName), cn);
-                            OleDbDataReader reader = selectCommand.ExecuteReader();
 
                             // Each table is copied in its own transaction. If the user cancels,
                             // the loop breaks before Commit and the table's rows are not
                             // committed.
+                            using (OleDbDataReader reader = selectCommand.ExecuteReader())
                             using (DbTransaction dbTransaction = cnn.BeginTransaction())
                             {
                                 int row = 0;
@@ -692,6 +697,7 @@ namespace FamiliesSync
                                                                         blobImage = binaryReader.ReadBytes((int)ms.Length);
                                                                     }
                                                                 }
+                                                                resizedBitmap.Dispose();
 
                                                                 // Create thumbnail
                                                                 float width = 64 / (float)inputPic.Width;
@@ -700,9 +706,8 @@ namespace FamiliesSync
                                                                 imageWidth = (int)(inputPic.Width * scale);
                                                                 imageHeight = (int)(inputPic.Height * scale);
 
-                                                                Image thumbnail = inputPic.GetThumbnailImage(imageWidth, imageHeight, null, IntPtr.Zero);
-
                                                                 // Encode thumbnail as JPEG
+                                                                using (Image thumbnail = inputPic.GetThumbnailImage(imageWidth, imageHeight, null, IntPtr.Zero))
                                                                 using (MemoryStream ms = new MemoryStream())
                                                                 {
                                                                     thumbnail.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
@@ -716,6 +721,10 @@ namespace FamiliesSync
                                                             catch (Exception ex)
                                                             {
                                                                 throw new Exception(string.Format("Error reformatting picture {0}: {1}", mediaPath, ex.Message));
+                                                            }
+                                                            finally
+                                                            {
+                                                                inputPic.Dispose();
                                                             }
                                                             // Base64 is used for the text columns of tblBR. The
                                                             // separate Images table stores the raw JPEG bytes
@@ -904,8 +913,8 @@ namespace FamiliesSync
             cn.Close();
             cn.Dispose();
 
-            // This runs finalizers for readers, commands and images that were not disposed, so
-            // their handles on the files are let go before returning.
+            // This runs finalizers for commands that were not disposed, so their handles on the
+            // files are let go before returning.
             GC.Collect();
             GC.WaitForPendingFinalizers();
             System.Threading.Thread.Sleep(1000);

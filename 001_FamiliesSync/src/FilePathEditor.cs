@@ -15,14 +15,16 @@ namespace FamiliesSync
             // back unchanged.
             if ((context != null) && (context.Instance != null) && (provider != null))
             {
-                FolderBrowserDialog dialog = new FolderBrowserDialog();
-                // Only existing folders can be chosen, because the new-folder button is hidden.
-                dialog.ShowNewFolderButton = false;
-                dialog.SelectedPath = (string)value;
-                if (dialog.ShowDialog() == DialogResult.OK)
+                using (FolderBrowserDialog dialog = new FolderBrowserDialog())
                 {
-                    // A cancelled dialog keeps the old path.
-                    value = dialog.SelectedPath;
+                    // Only existing folders can be chosen, because the new-folder button is hidden.
+                    dialog.ShowNewFolderButton = false;
+                    dialog.SelectedPath = (string)value;
+                    if (dialog.ShowDialog() == DialogResult.OK)
+                    {
+                        // A cancelled dialog keeps the old path.
+                        value = dialog.SelectedPath;
+                    }
                 }
             }
             return value;

@@ -27,8 +27,14 @@ namespace FamiliesSync
       InitializeComponent();
       this.Text = string.Format("{0} Help", Form1.AppName);
       string html = FormatViewHelp("Family Files View", "Help_FamilyFilesView");
-      // The page is also saved to familyfilesview.htm in the current directory.
-      File.WriteAllText("familyfilesview.htm", html);
+      // The page is also saved to familyfilesview.htm in the current directory, where it can be written.
+      try
+      {
+        File.WriteAllText("familyfilesview.htm", html);
+      }
+      catch (UnauthorizedAccessException)
+      {
+      }
       this.webBrowser1.DocumentText = html;
     }
 
@@ -62,10 +68,10 @@ namespace FamiliesSync
           lines = htmTmplt.Split(new char[] { '\n' });
           break;
         }
-        else if (htmTmplt[p - 1] == '\n')
+        else if (p == 0 || htmTmplt[p - 1] == '\n')
         {
           // Using p - 1 drops that newline from the header text.
-          lines = htmTmplt.Substring(0, p - 1).Split(new char[] { '\n' });
+          lines = htmTmplt.Substring(0, Math.Max(p - 1, 0)).Split(new char[] { '\n' });
           table = htmTmplt.Substring(p + 1).Trim();
           break;
         }
@@ -136,7 +142,7 @@ namespace FamiliesSync
         {
           //  {=Icon.png}
           int p1 = rowText.IndexOf("{=");
-          int p2 = rowText.IndexOf("}");
+          int p2 = p1 + rowText.Substring(p1).IndexOf("}");
           string a = rowText.Substring(0, p1);
           string b = rowText.Substring(p1 + 2, p2 - p1 - 2);
           string c = rowText.Substring(p2 + 1);
@@ -187,9 +193,9 @@ namespace FamiliesSync
           lines = htmTmplt.Split(new char[] { '\n' });
           break;
         }
-        else if (htmTmplt[p-1] == '\n')
+        else if (p == 0 || htmTmplt[p-1] == '\n')
         {
-          lines = htmTmplt.Substring(0, p - 1).Split(new char[] { '\n' });
+          lines = htmTmplt.Substring(0, Math.Max(p - 1, 0)).Split(new char[] { '\n' });
           table = htmTmplt.Substring(p + 1).Trim();
           break;
         }
@@ -252,7 +258,7 @@ namespace FamiliesSync
         {
           //  {=Icon.png}
           int p1 = rowText.IndexOf("{=");
-          int p2 = rowText.IndexOf("}");
+          int p2 = p1 + rowText.Substring(p1).IndexOf("}");
           string a = rowText.Substring(0, p1);
           string b = rowText.Substring(p1 + 2, p2 - p1 - 2);
           string c = rowText.Substring(p2 + 1);

@@ -120,7 +120,13 @@ namespace FamiliesSync
             okDocuments = 0;
             okAudio = 0;
             mediaItems = 0;
+            okVideo = 0;
             errors = 0;
+            nextMediaId = 1;
+            nextIDAR = 1;
+            nextIDMR = 1;
+            initialIDIR = 0;
+            usedIDSRs = new List<int>();
 
             gedFile = inputFile;
         	
@@ -643,10 +649,10 @@ namespace FamiliesSync
                 		marriage.HusbSurname = person.Surname;
                 		marriage.HusbBirthSD = person.BirthSD;
 						GedcomRecord pref = husbLine.ChildRecords.GetLineByTag("_PREF");
-                    	if (pref != null && pref.Data == "Y" && marriage.IDIRWife != 0)
+                    	if (pref != null && pref.Data == "Y" && wifeLine != null && tagDictionary.ContainsKey(wifeLine.XRefId))
                     	{
                     		Person wife;
-                    		wife = db.GetPerson(marriage.IDIRWife);
+                    		wife = db.GetPerson(tagDictionary[wifeLine.XRefId]);
                         	if (wife != null)
                         	{
                         		wife.IDMRPref = marriage.IDMR;
@@ -1511,7 +1517,7 @@ namespace FamiliesSync
 				if (year < 0)
 				{
 					//	Try format without day, or day following month
-					alternateFormat = format.Replace("dd ", "");
+					alternateFormat = format.Replace("d ", "");
 					alternateFormat = alternateFormat.Replace("dd, ", "");
 					alternateFormat = alternateFormat.Replace("dd/", "");
 					alternateFormat = alternateFormat.Replace("/dd", "");
@@ -1705,7 +1711,7 @@ namespace FamiliesSync
 
 					//	Ignore this media item if we're not going to copy this type of media.
 					if (!CheckMediaCopy(mediaType, (byte)idType, picPref))
-						break;
+						continue;
 
 					int picId = 0;
                     try
@@ -1884,16 +1890,21 @@ namespace FamiliesSync
                             using (BinaryReader br = new BinaryReader(ms))
                                 buffer = br.ReadBytes((int)ms.Length);
                         }
+                        if (resized != picture)
+                            resized.Dispose();
 						
 						//	Resize to make height and width >= 64x64 (minimum thumbnail size) - do it here so we can use crop info
 						if (croppedImg != null)
+						{
+							picture.Dispose();
 							picture = croppedImg;
+						}
 						float fx = 64f/picture.Width;
 						float fy = 64f/picture.Height;
 						float f = Math.Max(fx, fy);
 						x = (int)(picture.Width*f);
 						y = (int)(picture.Height*f);
-						Image thumb = picture.GetThumbnailImage(x, y, null, IntPtr.Zero);
+						using (Image thumb = picture.GetThumbnailImage(x, y, null, IntPtr.Zero))
                         using (MemoryStream ms = new MemoryStream())
                         {
                             thumb.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
@@ -1905,6 +1916,10 @@ namespace FamiliesSync
                     catch (Exception x1)
                     {
                         throw new Exception(String.Format("Error reformatting picture {0}: {1}", path, x1.Message));
+                    }
+                    finally
+                    {
+                        picture.Dispose();
                     }
                 }
                 else if (mediaType != Database.MediaType.Unknown)
@@ -1923,7 +1938,7 @@ namespace FamiliesSync
 	                        buffer = File.ReadAllBytes(path);
                         try
                         {
-                      		Bitmap bmp = Util.GetSystemIcon(path);
+                      		using (Bitmap bmp = Util.GetSystemIcon(path))
                         	thumbBuffer = (byte[])TypeDescriptor.GetConverter(bmp).ConvertTo(bmp, typeof(byte[]));
                         }
                         catch

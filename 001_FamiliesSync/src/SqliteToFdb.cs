@@ -64,7 +64,7 @@ namespace FamiliesSync
                     string fileLegacyVersion = "9.0";
                     using (SQLiteCommand cmd = new SQLiteCommand("SELECT Setting FROM tblHR WHERE Item = 'LegacyVer'", conn))
                     {
-                        fileLegacyVersion = (string)(cmd.ExecuteScalar());
+                        fileLegacyVersion = (string)(cmd.ExecuteScalar()) ?? fileLegacyVersion;
                     }
 
                     string ver;
@@ -356,8 +356,9 @@ namespace FamiliesSync
                                                             {
                                                                 long imageId = (long)rdr["ImageId"];
                                                                 using (SQLiteCommand blobRdr = new SQLiteCommand("SELECT Image FROM Images WHERE ImageId = " + imageId.ToString(), conn))
+                                                                using (MemoryStream stream = new MemoryStream((byte[])blobRdr.ExecuteScalar()))
+                                                                using (Bitmap img = new Bitmap(stream))
                                                                 {
-                                                                    Bitmap img = new Bitmap(new MemoryStream((byte[])blobRdr.ExecuteScalar()));
                                                                     string destMediaFile = (string)rdr["PicName"];
                                                                     if (!Directory.Exists(newMediaPath)) Directory.CreateDirectory(newMediaPath);
                                                                     destFile = Path.Combine(newMediaPath, destMediaFile);
@@ -407,14 +408,16 @@ namespace FamiliesSync
                                                                             {
                                                                                 using (MemoryStream reader = new MemoryStream((byte[])imageRdr.ExecuteScalar()))
                                                                                 {
-                                                                                    Bitmap img = new Bitmap(reader);
-                                                                                    img.Save(destMediaPath);
+                                                                                    using (Bitmap img = new Bitmap(reader))
+                                                                                        img.Save(destMediaPath);
                                                                                 }
                                                                             }
                                                                             okPictures++;
                                                                         }
                                                                         catch (Exception ex)
                                                                         {
+                                                                            errors++;
+                                                                            form1.LogMessage(string.Format("Failed to write picture to {0}: {1}", destMediaPath, ex.Message));
                                                                         }
                                                                     }
                                                                     }
@@ -425,7 +428,7 @@ namespace FamiliesSync
                                                                     string destMediaPath = GetMediaPath(idRef, mediaFile);
                                                                     if (!File.Exists(destMediaPath))
                                                                     {
-                                                                        long imageId = (long)rdr["ImageId"];
+                                                                        long imageId = rdr["ImageId"] as long? ?? 0;
                                                                         if (imageId > 0)
                                                                         {
                                                                             try
@@ -455,6 +458,8 @@ namespace FamiliesSync
                                                                             }
                                                                             catch (Exception ex)
                                                                             {
+                                                                                errors++;
+                                                                                form1.LogMessage(string.Format("Failed to write media file to {0}: {1}", destMediaPath, ex.Message));
                                                                             }
                                                                         }
                                                                     }

@@ -83,6 +83,7 @@ namespace FamiliesSync
             outputPath = Path.GetDirectoryName(outputFile);
             if (!db.GetSetting("Version").StartsWith("GED"))
             {
+                db.Dispose();
                 throw new Exception("This file originated from Legacy and cannot be transferred to GEDCOM");
             }
             DateTime lastChanged = db.GetFirstChangeDate();
@@ -1187,8 +1188,8 @@ namespace FamiliesSync
                             if (!IsInsideFolder(mediaFolder, localFile))
                                 throw new IOException($"{fileName} is not inside the Media folder");
                             using (MemoryStream ms = new MemoryStream(db.Query<ImageBlob>("SELECT Image FROM Images WHERE ImageId = ?", imageInfo.ImageId).FirstOrDefault().Image))
+                            using (Bitmap bitmap = new Bitmap(ms))
                             {
-                                Bitmap bitmap = new Bitmap(ms);
                                 // A failed copy is counted and logged, but the OBJE below still
                                 // points at the file name.
                                 bitmap.Save(localFile);

@@ -111,7 +111,8 @@ namespace FamiliesSync
             // the shell-owned handle.
             System.Drawing.Icon icon = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(fi.hIcon).Clone();
             Util.DestroyIcon(fi.hIcon);
-            return icon.ToBitmap();
+            using (icon)
+                return icon.ToBitmap();
         }
     }
 

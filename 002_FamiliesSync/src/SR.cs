@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Resources;
 using System.Text;
 using System.Globalization;
@@ -147,7 +148,7 @@ namespace FamiliesSync
         private System.Resources.ResourceManager _rm;
         #endregion
         #region Static Fields
-        private static Dictionary<string, SR> _loaders = new Dictionary<string, SR>();
+        private static ConcurrentDictionary<string, SR> _loaders = new ConcurrentDictionary<string, SR>();
         private static object _lock = new object();
         #endregion
     }
