@@ -72,8 +72,8 @@ namespace FamiliesSync
             // corrected from them after each of those tables is copied.
             int maxIdIR = 0;
             int maxIdMR = 0;
-            int maxIDMediaBR = 0;
-            int maxIDMediaLnk = 0;
+            int nextIdIR = 0;
+            int nextIdMR = 0;
             // Image ids in the separate Images table start at 1 and grow once per distinct media
             // path.
             int pictureNumber = 1;
@@ -335,10 +335,10 @@ namespace FamiliesSync
                                 // reads it as a string literal. Non-string defaults are skipped.
                                 if (colDefaults.ContainsKey(colName))
                                 {
-                                    string default1 = colDefaults[colName] as string;
-                                    if (default1 != null)
+                                    string defaultValue = colDefaults[colName] as string;
+                                    if (defaultValue != null)
                                     {
-                                        createSql.Append(string.Format(" DEFAULT {0}", default1.Replace("\"", "'")));
+                                        createSql.Append(string.Format(" DEFAULT {0}", defaultValue.Replace("\"", "'")));
                                     }
                                 }
                                 else if (sqlType == "text")
@@ -517,7 +517,7 @@ namespace FamiliesSync
                                     {
                                         int idir = (int)reader["IDIR"];
                                         if (idir == 0)
-                                            maxIDMediaBR = (int)reader["IDAR"];
+                                            nextIdIR = (int)reader["IDAR"];
                                         else if (idir > maxIdIR)
                                             maxIdIR = idir;
                                     }
@@ -525,7 +525,7 @@ namespace FamiliesSync
                                     {
                                         int idmr = (int)reader["IDMR"];
                                         if (idmr == 0)
-                                            maxIDMediaLnk = (int)reader["IDTRSeal"];
+                                            nextIdMR = (int)reader["IDTRSeal"];
                                         else if (idmr > maxIdMR)
                                             maxIdMR = idmr;
                                     }
@@ -700,9 +700,9 @@ namespace FamiliesSync
                                                                 resizedBitmap.Dispose();
 
                                                                 // Create thumbnail
-                                                                float width = 64 / (float)inputPic.Width;
-                                                                float height = 64 / (float)inputPic.Height;
-                                                                float scale = Math.Max(width, height);
+                                                                float widthScale = 64 / (float)inputPic.Width;
+                                                                float heightScale = 64 / (float)inputPic.Height;
+                                                                float scale = Math.Max(widthScale, heightScale);
                                                                 imageWidth = (int)(inputPic.Width * scale);
                                                                 imageHeight = (int)(inputPic.Height * scale);
 
@@ -867,15 +867,15 @@ namespace FamiliesSync
                                 if (cancelled) break;
                                 if (form1.settings.Tracing) form1.LogMessage("Copied data to " + tableName);
 
-                                // Update IDMediaBR when there are holes in the data
-                                if (tableName == "tblIR" && maxIDMediaBR != maxIdIR + 1)
+                                // Update the next free IDIR when there are holes in the data
+                                if (tableName == "tblIR" && nextIdIR != maxIdIR + 1)
                                 {
                                     createTable.CommandText = string.Format("UPDATE tblIR SET IDAR = {0} WHERE ID = 1", maxIdIR + 1);
                                     createTable.ExecuteNonQuery();
                                 }
 
-                                // Update IDMediaLnk when there are holes in the data
-                                if (tableName == "tblMR" && maxIDMediaLnk != maxIdMR + 1)
+                                // Update the next free IDMR when there are holes in the data
+                                if (tableName == "tblMR" && nextIdMR != maxIdMR + 1)
                                 {
                                     createTable.CommandText = string.Format("UPDATE tblMR SET IDTRSeal = {0} WHERE ID = 1", maxIdMR + 1);
                                     createTable.ExecuteNonQuery();
@@ -985,41 +985,41 @@ namespace FamiliesSync
             else // Pre Legacy 8
             {
                 // Media location set up in FDB
-                string tmp;
+                string folder;
                 if (imagePaths.ContainsKey(idBPPic))
                 {
-                    tmp = imagePaths[idBPPic];
-                    if (!string.IsNullOrEmpty(tmp))
+                    folder = imagePaths[idBPPic];
+                    if (!string.IsNullOrEmpty(folder))
                     {
-                        result = Path.Combine(tmp, filename);
+                        result = Path.Combine(folder, filename);
                         if (File.Exists(result))
                             return result;
                     }
                 }
 
                 // Check Legacy folder
-                tmp = form1.settings.LegacyPath;
-                if (!string.IsNullOrEmpty(tmp))
+                folder = form1.settings.LegacyPath;
+                if (!string.IsNullOrEmpty(folder))
                 {
-                    result = Path.Combine(tmp, filename);
+                    result = Path.Combine(folder, filename);
                     if (File.Exists(result))
                         return result;
                 }
 
                 // Check Pictures folder
-                tmp = Path.Combine(form1.settings.LegacyPath, "Pictures");
-                if (!string.IsNullOrEmpty(tmp))
+                folder = Path.Combine(form1.settings.LegacyPath, "Pictures");
+                if (!string.IsNullOrEmpty(folder))
                 {
-                    result = Path.Combine(tmp, filename);
+                    result = Path.Combine(folder, filename);
                     if (File.Exists(result))
                         return result;
                 }
 
                 // Check Legacy Settings folder
-                tmp = form1.GetUserSetting(form1.DefaultPicturePath);
-                if (!string.IsNullOrEmpty(tmp))
+                folder = form1.GetUserSetting(form1.DefaultPicturePath);
+                if (!string.IsNullOrEmpty(folder))
                 {
-                    result = Path.Combine(tmp, filename);
+                    result = Path.Combine(folder, filename);
                     if (File.Exists(result))
                         return result;
                 }

@@ -774,19 +774,19 @@ namespace FamiliesSync
                 				child.PrefChild = 1;
                 			}
                 			GedcomIndividualRecord gedPerson = (GedcomIndividualRecord)document.IndividualRecords[person._ID];	// XREF
-                			GedcomRecord temple = gedPerson.ChildRecords.GetLineByTag("SLGC");
-                			if (temple != null)
+                			GedcomRecord childSealing = gedPerson.ChildRecords.GetLineByTag("SLGC");
+                			if (childSealing != null)
                 			{
-                    			GedcomRecord date = temple.ChildRecords.GetLineByTag("DATE");
+                    			GedcomRecord date = childSealing.ChildRecords.GetLineByTag("DATE");
                     			if (date != null)
                     			{
                     		    	GetDate(date.Data);
                         			child.ParSealD = stringDate;
                         			child.ParSealSD = intDate;
                     			}
-                    			GedcomRecord tr = temple.ChildRecords.GetLineByTag("TEMP");
-                    			if (tr != null && templeDictionary.ContainsKey(GetTempleName(tr.Data)))
-                        			child.IDTRParSeal = templeDictionary[GetTempleName(tr.Data)].IDTR;
+                    			GedcomRecord temple = childSealing.ChildRecords.GetLineByTag("TEMP");
+                    			if (temple != null && templeDictionary.ContainsKey(GetTempleName(temple.Data)))
+                        			child.IDTRParSeal = templeDictionary[GetTempleName(temple.Data)].IDTR;
                 			}
                 			GedcomRecord famc = gedPerson.ChildRecords.GetLineByTag("FAMC");
                 			if (famc != null)
@@ -1837,10 +1837,10 @@ namespace FamiliesSync
                         if (subsetOf > 0 && cropArea.Width > 0)
                         {
 							Bitmap bmp = new Bitmap(cropArea.Width, cropArea.Height);
-							Graphics image = Graphics.FromImage(bmp);
+							Graphics graphics = Graphics.FromImage(bmp);
 							Rectangle dstRect = new Rectangle(0, 0, cropArea.Width, cropArea.Height);
-							image.DrawImage(picture, dstRect, cropArea, GraphicsUnit.Pixel);
-							image.Dispose();
+							graphics.DrawImage(picture, dstRect, cropArea, GraphicsUnit.Pixel);
+							graphics.Dispose();
 							
 							croppedImg = bmp;
 						}

@@ -177,7 +177,7 @@ namespace FamiliesSync
                                 if (colName == "References") colName = "ReferencesX";  // we renamed the FDB columns 
                                 defaultValues.Add(colName, col["COLUMN_DEFAULT"]);
                             }
-                            // Select the whole table into reader
+                            // Command for the inserts into the Access table
                             using (OleDbCommand infoCmd = connFdb.CreateCommand())
                             {
                                 infoCmd.CommandType = CommandType.Text;
@@ -186,9 +186,9 @@ namespace FamiliesSync
                                 Dictionary<string, Type> columnTypes = new Dictionary<string, Type>();
                                 foreach (DataRow drField in structSchema.Rows)
                                 {
-                                    string sqliteFieldName = (string)drField["ColumnName"];
+                                    string fdbFieldName = (string)drField["ColumnName"];
                                     Type dataType = (Type)drField["DataType"];
-                                    columnTypes[sqliteFieldName] = dataType;
+                                    columnTypes[fdbFieldName] = dataType;
                                     DbType dbType = DbType.String;
                                     if (dataType == typeof(int))
                                         dbType = DbType.Int32;
@@ -198,15 +198,15 @@ namespace FamiliesSync
                                         dbType = DbType.Byte;
                                     else if (dataType == typeof(double))
                                         dbType = DbType.Double;
-                                    fieldType[sqliteFieldName] = dbType;
-                                    string fdbName;
-                                    if (sqliteFieldName == "Order")
-                                        fdbName = "OrderX";
-                                    else if (sqliteFieldName == "References")
-                                        fdbName = "ReferencesX";
+                                    fieldType[fdbFieldName] = dbType;
+                                    string sqliteFieldName;
+                                    if (fdbFieldName == "Order")
+                                        sqliteFieldName = "OrderX";
+                                    else if (fdbFieldName == "References")
+                                        sqliteFieldName = "ReferencesX";
                                     else
-                                        fdbName = sqliteFieldName;
-                                    fields[fdbName] = sqliteFieldName;
+                                        sqliteFieldName = fdbFieldName;
+                                    fields[sqliteFieldName] = fdbFieldName;
                                 }
 
                                 // Now select the rows from Sqlite
@@ -269,7 +269,7 @@ namespace FamiliesSync
                                                 bool skip = false;      // If we see anything in FTM specific tables, skip the record
                                                 foreach (String key in fields.Keys)
                                                 {
-                                                    string sqliteField = fields[key];
+                                                    string fdbField = fields[key];
                                                     if (!columns.ContainsKey(key)) continue;
 
                                                     // Get value from reader and column type
@@ -285,12 +285,12 @@ namespace FamiliesSync
                                                         continue;
                                                     }
 
-                                                    if (table == "tblIR" && sqliteField == "IDIR" && value.ToString() != "0")
+                                                    if (table == "tblIR" && fdbField == "IDIR" && value.ToString() != "0")
                                                     {
                                                         // Count of individuals
                                                         individuals++;
                                                     }
-                                                    else if (table == "tblMR" && sqliteField == "IDMR" && value.ToString() != "0")
+                                                    else if (table == "tblMR" && fdbField == "IDMR" && value.ToString() != "0")
                                                     {
                                                         // Count of families
                                                         families++;
@@ -298,7 +298,7 @@ namespace FamiliesSync
 
                                                     // Skip the value if it equals the column's default
                                                     Type dataType;
-                                                    if (table == "tblIR" && defaultValues.ContainsKey(sqliteField))
+                                                    if (table == "tblIR" && defaultValues.ContainsKey(fdbField))
                                                     {
                                                         string defaultValueString = defaultValues[fields[key]] as string;
                                                         if (defaultValueString != null)
@@ -307,7 +307,7 @@ namespace FamiliesSync
                                                             if (value.ToString() == defaultValueString) continue;
                                                         }
                                                     }
-                                                    if (table == "tblHR" && sqliteField == "Item")
+                                                    if (table == "tblHR" && fdbField == "Item")
                                                     {
                                                         // See above: we want to skip FTM family file specific stuff
                                                         if (value.ToString().StartsWith("GEDCOM_") ||
@@ -322,12 +322,12 @@ namespace FamiliesSync
                                                     {
                                                         sb.Append(", ");
                                                     }
-                                                    sb.Append("[" + sqliteField + "]");
+                                                    sb.Append("[" + fdbField + "]");
                                                     if (sbValues[sbValues.Length - 1] != '(')
                                                     {
                                                         sbValues.Append(", ");
                                                     }
-                                                    dataType = columnTypes[sqliteField];
+                                                    dataType = columnTypes[fdbField];
 
                                                     // Where we need a new biography path to point to the path we are pasting in, create it
                                                     // Note this comes from the earlier read of biography paths that we did
@@ -342,7 +342,7 @@ namespace FamiliesSync
                                                     }
 
                                                     // tblBR contains media links. Do we need to copy the media across
-                                                    if (table == "tblBR" && sqliteField == "IDBPPic")
+                                                    if (table == "tblBR" && fdbField == "IDBPPic")
                                                     {
                                                         int idRef = (int)(long)value;
                                                         string destFile = "";
@@ -406,9 +406,9 @@ namespace FamiliesSync
                                                                             Directory.CreateDirectory(Path.GetDirectoryName(destMediaPath));
                                                                             using (SQLiteCommand imageRdr = new SQLiteCommand("SELECT Image FROM Images WHERE ImageId = " + imageId.ToString(), conn))
                                                                             {
-                                                                                using (MemoryStream reader = new MemoryStream((byte[])imageRdr.ExecuteScalar()))
+                                                                                using (MemoryStream stream = new MemoryStream((byte[])imageRdr.ExecuteScalar()))
                                                                                 {
-                                                                                    using (Bitmap img = new Bitmap(reader))
+                                                                                    using (Bitmap img = new Bitmap(stream))
                                                                                         img.Save(destMediaPath);
                                                                                 }
                                                                             }
@@ -468,21 +468,21 @@ namespace FamiliesSync
                                                         }
                                                         sbValues.Append(idRef.ToString());
                                                     }
-                                                    else if (table == "tblHL" && sqliteField == "IDHL")
+                                                    else if (table == "tblHL" && fdbField == "IDHL")
                                                     {
                                                         sbValues.Append((iStyle++).ToString());
                                                     }
-                                                    else if (table == "tblHB" && sqliteField == "IDHB")
+                                                    else if (table == "tblHB" && fdbField == "IDHB")
                                                     {
                                                         sbValues.Append((iBackdrop++).ToString());
                                                     }
                                                     else if (dataType == typeof(string))
                                                     {
                                                         if (value is DBNull) value = "";
-                                                        if (sqliteField.Contains("Note") || sqliteField == "References" || sqliteField == "Medical" ||
-                                                            (sqliteField == "Desc" && table == "tblER") ||
-                                                            sqliteField == "SrcNote" || sqliteField == "SrcText" ||
-                                                            sqliteField == "SrcDetNote" || sqliteField == "SrcDetText")
+                                                        if (fdbField.Contains("Note") || fdbField == "References" || fdbField == "Medical" ||
+                                                            (fdbField == "Desc" && table == "tblER") ||
+                                                            fdbField == "SrcNote" || fdbField == "SrcText" ||
+                                                            fdbField == "SrcDetNote" || fdbField == "SrcDetText")
                                                         {
                                                             StringBuilder sbString = new StringBuilder((string)value);
                                                             sbString.Replace("<b>", "«b»");

@@ -132,11 +132,11 @@ namespace FamiliesSync
                 {
                     eventTypeDictionary[evt.IDET] = evt;
                 }
-                var templeTypes = db.Query<TempleName>("SELECT * FROM tblTR");
+                var temples = db.Query<TempleName>("SELECT * FROM tblTR");
                 templeDictionary.Clear();
-                foreach (var temp in templeTypes)
+                foreach (var temple in temples)
                 {
-                    templeDictionary[temp.IDTR] = temp;
+                    templeDictionary[temple.IDTR] = temple;
                 }
 
                 // All per-run static state is reset from here on. Convert therefore supports one
@@ -647,9 +647,9 @@ namespace FamiliesSync
             {
                 DateTime dt = GetDateTime(person.Updated);
                 var changeRecord = new GedcomRecord(indiRecord.Level + 1, "", "", "CHAN", "");
-                var date1Record = new GedcomRecord(changeRecord.Level + 1, "", "", "DATE", dt.ToString("d MMM yyyy").ToUpper());
-                date1Record.AddChild("TIME", person.UpdatedTime);
-                changeRecord.ChildRecords.Add(date1Record);
+                var dateRecord = new GedcomRecord(changeRecord.Level + 1, "", "", "DATE", dt.ToString("d MMM yyyy").ToUpper());
+                dateRecord.AddChild("TIME", person.UpdatedTime);
+                changeRecord.ChildRecords.Add(dateRecord);
                 indiRecord.ChildRecords.Add(changeRecord);
             }
             AddMedia(indiRecord, person.IDIR, Database.MediaIdType.Person);
@@ -737,8 +737,8 @@ namespace FamiliesSync
             // other spouse's preferred marriage is this one.
             if (couple.IDIRHusb > 0)
             {
-                var gender = db.GetPerson(couple.IDIRHusb).Gender == 0 ? "HUSB" : "WIFE";
-                var record = new GedcomRecord(familyRecord.Level + 1, "", "", gender, $"@I{couple.IDIRHusb}@");
+                var roleTag = db.GetPerson(couple.IDIRHusb).Gender == 0 ? "HUSB" : "WIFE";
+                var record = new GedcomRecord(familyRecord.Level + 1, "", "", roleTag, $"@I{couple.IDIRHusb}@");
                 if (db.GetSetting("GEDCOM_SOUR") == "LEGACY")
                 {
                     var wife = db.GetPerson(couple.IDIRWife);
@@ -749,8 +749,8 @@ namespace FamiliesSync
             }
             if (couple.IDIRWife > 0)
             {
-                var gender = db.GetPerson(couple.IDIRWife).Gender == 0 ? "HUSB" : "WIFE";
-                var record = new GedcomRecord(familyRecord.Level + 1, "", "", gender, $"@I{couple.IDIRWife}@");
+                var roleTag = db.GetPerson(couple.IDIRWife).Gender == 0 ? "HUSB" : "WIFE";
+                var record = new GedcomRecord(familyRecord.Level + 1, "", "", roleTag, $"@I{couple.IDIRWife}@");
                 if (db.GetSetting("GEDCOM_SOUR") == "LEGACY")
                 {
                     var husb = db.GetPerson(couple.IDIRHusb);
@@ -812,9 +812,9 @@ namespace FamiliesSync
             {
                 DateTime dt = GetDateTime(couple.Updated);
                 var changeRecord = new GedcomRecord(familyRecord.Level + 1, "", "", "CHAN", "");
-                var date1Record = new GedcomRecord(changeRecord.Level + 1, "", "", "DATE", dt.ToString("d MMM yyyy").ToUpper());
-                date1Record.AddChild("TIME", couple.UpdatedTime);
-                changeRecord.ChildRecords.Add(date1Record);
+                var dateRecord = new GedcomRecord(changeRecord.Level + 1, "", "", "DATE", dt.ToString("d MMM yyyy").ToUpper());
+                dateRecord.AddChild("TIME", couple.UpdatedTime);
+                changeRecord.ChildRecords.Add(dateRecord);
                 familyRecord.ChildRecords.Add(changeRecord);
             }
             return familyRecord;
@@ -880,13 +880,13 @@ namespace FamiliesSync
             GedcomFamilyRecord familyRecord = new GedcomFamilyRecord(couple.IDMR);
             if (couple.IDIRHusb > 0)
             {
-                var gender = db.GetPerson(couple.IDIRHusb).Gender == 0 ? "HUSB" : "WIFE";
-                familyRecord.AddChild(gender, $"@I{couple.IDIRHusb}@");
+                var roleTag = db.GetPerson(couple.IDIRHusb).Gender == 0 ? "HUSB" : "WIFE";
+                familyRecord.AddChild(roleTag, $"@I{couple.IDIRHusb}@");
             }
             if (couple.IDIRWife > 0)
             {
-                var gender = db.GetPerson(couple.IDIRWife).Gender == 0 ? "HUSB" : "WIFE";
-                familyRecord.AddChild(gender, $"@I{couple.IDIRWife}@");
+                var roleTag = db.GetPerson(couple.IDIRWife).Gender == 0 ? "HUSB" : "WIFE";
+                familyRecord.AddChild(roleTag, $"@I{couple.IDIRWife}@");
             }
             var children = db.GetChildren(couple.IDMR, out List<Child> childrenList);
             for (int i = 0; i < children.Count; i++)
