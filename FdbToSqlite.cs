@@ -543,9 +543,8 @@ namespace FamiliesSync
                                                 imagePaths.Add((int)values[0], (string)values[1]);
                                             }
                                         }
-                                        catch (Exception ex)
+                                        catch (Exception)
                                         {
-                                            string message = ex.Message;
                                         }
                                     }
                                     else if (tableName == "tblBR")
@@ -666,17 +665,16 @@ namespace FamiliesSync
 
                                                             // Create reduced resolution image
                                                             int maxSize = resolution;
-                                                            int maxImageWidth = maxSize;
-                                                            int imageWidth = maxImageWidth;
+                                                            int imageWidth = maxSize;
                                                             int imageHeight;
 
                                                             if (inputPic.Width <= imageWidth)
                                                                 imageWidth = inputPic.Width;
-                                                            imageHeight = (int)((double)inputPic.Height * (double)imageWidth / (double)inputPic.Width);
-                                                            if (imageHeight > maxImageWidth)
+                                                            imageHeight = (int)((double)inputPic.Height * imageWidth / inputPic.Width);
+                                                            if (imageHeight > maxSize)
                                                             {
-                                                                imageWidth = (int)((double)inputPic.Width * (double)maxImageWidth / (double)inputPic.Height);
-                                                                imageHeight = maxImageWidth;
+                                                                imageWidth = (int)((double)inputPic.Width * maxSize / inputPic.Height);
+                                                                imageHeight = maxSize;
                                                             }
                                                             try
                                                             {
@@ -685,12 +683,11 @@ namespace FamiliesSync
                                                                 graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                                                                 graphics.DrawImage(inputPic, 0, 0, imageWidth, imageHeight);
                                                                 graphics.Dispose();
-                                                                Image resizedImage = (Image)resizedBitmap;
 
                                                                 // Encode image as JPEG
                                                                 using (MemoryStream ms = new MemoryStream())
                                                                 {
-                                                                    resizedImage.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
+                                                                    resizedBitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
                                                                     ms.Seek(0, SeekOrigin.Begin);
                                                                     using (BinaryReader binaryReader = new BinaryReader(ms))
                                                                     {
@@ -1039,9 +1036,8 @@ namespace FamiliesSync
                             break;
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        string message = ex.Message;
                     }
                 }
             }

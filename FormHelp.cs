@@ -287,9 +287,7 @@ namespace FamiliesSync
       var ss = text.Split(new char[] { '¬' });
       if (ss.Length < 2)
         return text;
-      var tagg = ss[1];
-
-      return tagg;
+      return ss[1];
     }
   }
 }

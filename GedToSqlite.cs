@@ -331,7 +331,7 @@ namespace FamiliesSync
             	form1.SetLabelAction("Converting individuals");
             	for (int ni = 0; ni < document.IndividualRecords.Count; ni++)
             	{
-            		cancelled = updateProgress((int)(ni*100/document.IndividualRecords.Count));
+            		cancelled = updateProgress(ni*100/document.IndividualRecords.Count);
             		if (cancelled)
             			break;
             			
@@ -611,7 +611,7 @@ namespace FamiliesSync
             	for ( int nf = 0; nf < document.FamilyRecords.Count; nf++)
             	{
                 	GedcomFamilyRecord fr = (GedcomFamilyRecord)document.FamilyRecords[nf];
-            		cancelled = updateProgress((int)(nf*100/document.FamilyRecords.Count));
+            		cancelled = updateProgress(nf*100/document.FamilyRecords.Count);
             		if (cancelled)
             			break;
             			
@@ -630,15 +630,15 @@ namespace FamiliesSync
 					GedcomRecord husbLine = null;
 					GedcomRecord wifeLine = null;
             		if (husbList.Count > 0) {
-						husbLine = (GedcomRecord)husbList[0];
+						husbLine = husbList[0];
 					}
             	    if (husbList.Count > 1) {
-						wifeLine = (GedcomRecord)husbList[1];
+						wifeLine = husbList[1];
             	    } else if (spouseList.Count == 1) {
-						wifeLine = (GedcomRecord)spouseList[0];
+						wifeLine = spouseList[0];
 					} else if (spouseList.Count > 1) {
-						husbLine = (GedcomRecord)spouseList[0];
-						wifeLine = (GedcomRecord)spouseList[1];
+						husbLine = spouseList[0];
+						wifeLine = spouseList[1];
 					}
 
 					if (husbLine != null && tagDictionary.ContainsKey(husbLine.XRefId))
@@ -698,7 +698,7 @@ namespace FamiliesSync
                             GetDate(eventStructure.Date);
                             marriage.MarD = stringDate;
                             marriage.MarSD = intDate;
-                            AddDetailSources(((GedcomRecord)eventStructure).ChildRecords.GetLinesByTag(GedcomTag.SOUR), marriage.IDMR, Database.IdType.Marriage);
+                            AddDetailSources(eventStructure.ChildRecords.GetLinesByTag(GedcomTag.SOUR), marriage.IDMR, Database.IdType.Marriage);
                             GetMedia(eventStructure.Multimedia, marriage.IDMR, Database.MediaIdType.Marriage, null);
 							
 							//	Some GEDCOMS may have an event type of "MARR" that has a NOTE record, not a normal event "Y".
@@ -989,9 +989,8 @@ namespace FamiliesSync
 			        "INSERT INTO UpdateLog(TableName, Operation, KeyValue, DateTime) VALUES('{0}', 2, old.{1}, datetime('now'));\n" +
 			        "END;", tableName, keyName));
 		    }
-		    catch (Exception x)
+		    catch (Exception)
 		    {
-		    	string y = x.Message;
 		    }
 		}
 		
@@ -1016,7 +1015,7 @@ namespace FamiliesSync
             		GetMedia(vitalEvent.Multimedia, person.IDIR, Database.MediaIdType.Birth, null);
             		if (vitalEvent.Notes.Count > 0)
             			person.BirthNote = vitalEvent.Notes[0].Text;
-					AddDetailSources(((GedcomRecord)vitalEvent).ChildRecords.GetLinesByTag(GedcomTag.SOUR), person.IDIR, Database.IdType.Birth);
+					AddDetailSources(vitalEvent.ChildRecords.GetLinesByTag(GedcomTag.SOUR), person.IDIR, Database.IdType.Birth);
 					person.BirthNote = GetNotes(vitalEvent.Notes, document.NoteRecords, person.IDIR, Database.IdType.Birth);
                     break;
         	    case IndividualEventType.Christening:
@@ -1027,7 +1026,7 @@ namespace FamiliesSync
             		GetMedia(vitalEvent.Multimedia, person.IDIR, Database.MediaIdType.Baptism, null);
             		if (vitalEvent.Notes.Count > 0)
             			person.ChrisNote = vitalEvent.Notes[0].Text;
-					AddDetailSources(((GedcomRecord)vitalEvent).ChildRecords.GetLinesByTag(GedcomTag.SOUR), person.IDIR, Database.IdType.Baptism);
+					AddDetailSources(vitalEvent.ChildRecords.GetLinesByTag(GedcomTag.SOUR), person.IDIR, Database.IdType.Baptism);
 					person.ChrisNote = GetNotes(vitalEvent.Notes, document.NoteRecords, person.IDIR, Database.IdType.Baptism);
             	    break;
         	    case IndividualEventType.Death:
@@ -1041,13 +1040,13 @@ namespace FamiliesSync
             		if (vitalEvent.Notes.Count > 0)
             			person.DeathNote = vitalEvent.Notes[0].Text;
 					//	Some applications (e.g., FTM Pedigree) use the "CAUS" record and sources for the death event.
-					GedcomRecord cause = ((GedcomRecord)vitalEvent).ChildRecords.GetLineByTag("CAUS");
+					GedcomRecord cause = vitalEvent.ChildRecords.GetLineByTag("CAUS");
 					if (cause != null)
 					{
 						person.DeathCause = cause.Data;
             			AddDetailSources(cause.ChildRecords.GetLinesByTag(GedcomTag.SOUR), person.IDIR, Database.IdType.DeathCause);
 					}
-					AddDetailSources(((GedcomRecord)vitalEvent).ChildRecords.GetLinesByTag(GedcomTag.SOUR), person.IDIR, Database.IdType.Death);
+					AddDetailSources(vitalEvent.ChildRecords.GetLinesByTag(GedcomTag.SOUR), person.IDIR, Database.IdType.Death);
 					person.DeathNote = GetNotes(vitalEvent.Notes, document.NoteRecords, person.IDIR, Database.IdType.Death);
             	    break;
         	    case IndividualEventType.Burial:
@@ -1058,7 +1057,7 @@ namespace FamiliesSync
             		GetMedia(vitalEvent.Multimedia, person.IDIR, Database.MediaIdType.Burial, null);
             		if (vitalEvent.Notes.Count > 0)
             			person.BuriedNote = vitalEvent.Notes[0].Text;
-					AddDetailSources(((GedcomRecord)vitalEvent).ChildRecords.GetLinesByTag(GedcomTag.SOUR), person.IDIR, Database.IdType.Burial);
+					AddDetailSources(vitalEvent.ChildRecords.GetLinesByTag(GedcomTag.SOUR), person.IDIR, Database.IdType.Burial);
 					person.BuriedNote = GetNotes(vitalEvent.Notes, document.NoteRecords, person.IDIR, Database.IdType.Burial);
             	    break;
             }
@@ -1118,7 +1117,7 @@ namespace FamiliesSync
             	   evt.Desc = "";
             	int idevt = db.Insert(evt);
             	GetMedia(eventStructure.Multimedia, idevt, Database.MediaIdType.Event, null);
-				AddDetailSources(((GedcomRecord)eventStructure).ChildRecords.GetLinesByTag(GedcomTag.SOUR), idevt, Database.IdType.IndividualEvent);
+				AddDetailSources(eventStructure.ChildRecords.GetLinesByTag(GedcomTag.SOUR), idevt, Database.IdType.IndividualEvent);
 			}
 		}
 		
@@ -1157,7 +1156,7 @@ namespace FamiliesSync
                evt.Desc = "";
             int idevt = db.Insert(evt);
             GetMedia(eventStructure.Multimedia, idevt, Database.MediaIdType.Event, null);
-			AddDetailSources(((GedcomRecord)eventStructure).ChildRecords.GetLinesByTag(GedcomTag.SOUR), idevt, Database.IdType.MarriageEvent);
+			AddDetailSources(eventStructure.ChildRecords.GetLinesByTag(GedcomTag.SOUR), idevt, Database.IdType.MarriageEvent);
 		}
 
 		/// <summary>
@@ -1854,15 +1853,13 @@ namespace FamiliesSync
                         throw new Exception(String.Format("Error reading picture file {0}: {1}", path, ex.Message));
                     }
 
-                    int sx = resolution;
-                    int sy = resolution;
-                    int x = sx;
+                    int x = resolution;
                     if (picture.Width <= x) x = picture.Width;
                     int y = picture.Height * x / picture.Width;
-                    if (y > sy)
+                    if (y > resolution)
                     {
-                        x = picture.Width * sy / picture.Height;
-                        y = sy;
+                        x = picture.Width * resolution / picture.Height;
+                        y = resolution;
                     }
                     
                     //	Two-step resampling to avoid "jaggies"
@@ -2046,7 +2043,7 @@ namespace FamiliesSync
         	form1.SetLabelAction("Converting sources");
             for (int i = 0; i < sourceRecords.Count; i++)
             {
-                cancelled = updateProgress((int)(i*100/sourceRecords.Count));
+                cancelled = updateProgress(i*100/sourceRecords.Count);
             	if (cancelled)
             		break;
             		
@@ -2210,7 +2207,7 @@ namespace FamiliesSync
 				sb.Append(notes);
 				
 				if (id != 0)
-            		AddDetailSources(((GedcomRecord)ns).ChildRecords.GetLinesByTag(GedcomTag.SOUR), id, idType);
+            		AddDetailSources(ns.ChildRecords.GetLinesByTag(GedcomTag.SOUR), id, idType);
 			}
 
 			return sb.ToString();

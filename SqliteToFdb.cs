@@ -67,11 +67,6 @@ namespace FamiliesSync
                         fileLegacyVersion = (string)(cmd.ExecuteScalar()) ?? fileLegacyVersion;
                     }
 
-                    string ver;
-                    using (SQLiteCommand cmd = new SQLiteCommand("SELECT Setting FROM tblHR WHERE Item = 'Version'", conn))
-                    {
-                        ver = (string)(cmd.ExecuteScalar());
-                    }
                     string templateFile;
                     if (fileLegacyVersion.StartsWith("6.0"))
                     {
@@ -85,7 +80,7 @@ namespace FamiliesSync
                     {
                         templateFile = "new7-4.fdb";
                     }
-                    else if(ver == "7o")
+                    else if(fileVersion == "7o")
                     {
                         templateFile = "new7-5o.fdb";
                     }
@@ -107,7 +102,7 @@ namespace FamiliesSync
                     }
                     else
                     {
-                        throw new Exception("Unsupported file version " + ver);
+                        throw new Exception("Unsupported file version " + fileVersion);
                     }
                     int.Parse(fileLegacyVersion.Substring(0, 1));
 
@@ -554,9 +549,8 @@ namespace FamiliesSync
                     return string.Format("{0} errors, {1} individuals, {2} families, {3} {4}pictures",
                         errors, individuals, families, okPictures, copyMedia ? "" : "new ");
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string msg = ex.Message;
                     throw;
                 }
             }

@@ -458,7 +458,7 @@ namespace FamiliesSync
                         fullName = FormatName("", nr.GivenName, nr.Surname, "");
                         if (other.Length > 0)
                             other.Append(" or ");
-                        other.Append($"{fullName}");
+                        other.Append(fullName);
                     }
                     indiRecord.ChildRecords.Add(new GedcomRecord(name.Level + 1, "", "", "_AKA", other.ToString()));
 
@@ -1415,7 +1415,7 @@ namespace FamiliesSync
                 // changes-only mode.
                 if (!idsrReferences.Contains(idsr))
                     idsrReferences.Add(idsr);
-                var citationRecord = new GedcomSourceCitationStructure(parent.Level + 1, idsr, detailSource.SrcDetail, (int)detailSource.SrcSurety, detailSource.SrcDetText);
+                var citationRecord = new GedcomSourceCitationStructure(parent.Level + 1, idsr, detailSource.SrcDetail, detailSource.SrcSurety, detailSource.SrcDetText);
                 if (!string.IsNullOrEmpty(detailSource.SrcDetNote))
                 {
                     citationRecord.AddChild("NOTE", detailSource.SrcDetNote);

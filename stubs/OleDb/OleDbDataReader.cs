@@ -58,7 +58,7 @@ namespace System.Data.OleDb
             if (value is DBNull)
                 return value;
             if (types[ordinal] == null)
-                return value is long ? (object)System.Convert.ToInt32(value) : value;
+                return value is long ? System.Convert.ToInt32(value) : value;
             return System.Convert.ChangeType(value, types[ordinal], CultureInfo.InvariantCulture);
         }
 
