@@ -75,7 +75,7 @@ namespace FamiliesSync
     private int PictureResolution()
     {
       if (settings.MaxPictureResolution == Settings.Resolution.Auto)
-        return 1024;
+        return (int)Settings.Resolution.R1024;
       return (int)settings.MaxPictureResolution;
     }
 

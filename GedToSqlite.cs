@@ -1143,7 +1143,7 @@ namespace FamiliesSync
             Event evt = new Event();
             evt.IDET = eventTypeDictionary[title.ToLower()].IDET;
             evt.IDIR = id;
-            evt.IDType = 20;
+            evt.IDType = (int)Database.IdType.MarriageEvent;
 			GetDate(eventStructure.Date);
             evt.EventD = stringDate;
             evt.EventSD = intDate;
@@ -2109,7 +2109,7 @@ namespace FamiliesSync
                 ad.IDAR = repository.GetId();
                 
                 // Convert to new tblAR format
-                ad.Kind = 2;	// Repository
+                ad.Kind = (int)Address.AddressKind.Repository;
 				GedcomRecord temp = repository.ChildRecords.GetLineByTag("NAME");
 				if (temp != null)
 					ad.AddrName = temp.Data;

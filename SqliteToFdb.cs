@@ -377,7 +377,7 @@ namespace FamiliesSync
                                                             if (copyMedia)
                                                             {
                                                                 long picType = (long)rdr["PicType"];
-                                                                if (picType == 0)
+                                                                if (picType == (long)Database.MediaType.Picture)
                                                                 {
                                                                     string destMediaFile = (string)rdr["PicName"];
                                                                     string destMediaPath = GetMediaPath(idRef, destMediaFile);
@@ -417,7 +417,7 @@ namespace FamiliesSync
                                                                     }
                                                                     }
                                                                 }
-                                                                else if (picType == 1 || picType == 3 || picType == 2 )
+                                                                else if (picType == (long)Database.MediaType.Audio || picType == (long)Database.MediaType.Document || picType == (long)Database.MediaType.Video)
                                                                 {
                                                                     string mediaFile = (string)rdr["PicSoundName"];
                                                                     string destMediaPath = GetMediaPath(idRef, mediaFile);
@@ -438,15 +438,15 @@ namespace FamiliesSync
                                                                                         binWriter.Write(bytes);
                                                                                     }
                                                                                 }
-                                                                                if (picType == 1)
+                                                                                if (picType == (long)Database.MediaType.Audio)
                                                                                 {
                                                                                 okAudio++;
                                                                                 }
-                                                                                else if (picType == 3)
+                                                                                else if (picType == (long)Database.MediaType.Document)
                                                                                 {
                                                                                 okDocuments++;
                                                                                 }
-                                                                                else if (picType == 2)
+                                                                                else if (picType == (long)Database.MediaType.Video)
                                                                                 {
                                                                                     okVideo++;
                                                                                 }
